@@ -1,0 +1,87 @@
+using Xunit;
+
+// volume.exe finds its window by its title on the whole display, so no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace volume.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+
+    /// <summary>
+    /// Starts volume.exe under Mono as a user would, with the endpoints in a file of the test's
+    /// own, and reads that file after the window has closed itself.
+    /// </summary>
+    public class ProgramTests
+    {
+        private static Process Start(string file, string args)
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "volume.exe");
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
+            start.UseShellExecute = false;
+            start.EnvironmentVariables["COREAUDIO_ENDPOINTS"] = file;
+            return Process.Start(start);
+        }
+
+        private static int WaitForExit(Process run)
+        {
+            using (run)
+            {
+                Assert.True(run.WaitForExit(20000), "volume.exe did not exit");
+                return run.ExitCode;
+            }
+        }
+
+        private static string Endpoints(string defaultEndpoint)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, defaultEndpoint + "\nHeadphones 0.5 False\n");
+            return file;
+        }
+
+        /// <summary>
+        /// Runs volume.exe with each argument list in turn, each to its end, and returns the
+        /// default endpoint's line.
+        /// </summary>
+        private static string Run(string defaultEndpoint, params string[] runs)
+        {
+            string file = Endpoints(defaultEndpoint);
+            foreach (string args in runs)
+            {
+                WaitForExit(Start(file, args));
+            }
+            return File.ReadAllLines(file)[0];
+        }
+
+        [Fact]
+        public void StepMovesTheDefaultEndpointBySixteenthsWithinZeroToOne()
+        {
+            Stopwatch shown = Stopwatch.StartNew();
+            Assert.Equal("Speakers 0.5625 False", Run("Speakers 0.5 False", "0 1"));
+            Assert.True(shown.ElapsedMilliseconds >= 3000, "the window closed before 3 s");
+            Assert.Equal("Speakers 0.4375 False", Run("Speakers 0.5 False", "0 -1"));
+            Assert.Equal("Speakers 1 False", Run("Speakers 0.96875 False", "0 1"));
+            Assert.Equal("Speakers 0 False", Run("Speakers 0.03125 False", "0 -1"));
+        }
+
+        [Fact]
+        public void MuteTogglesAndANonzeroStepUnmutes()
+        {
+            Assert.Equal("Speakers 0.5 True", Run("Speakers 0.5 False", "1 0"));
+            Assert.Equal("Speakers 0.5 False", Run("Speakers 0.5 True", "1 0"));
+            Assert.Equal("Speakers 0.5625 False", Run("Speakers 0.5 True", "1 1"));
+        }
+
+        [Fact]
+        public void NoArgumentsExitsAtOnceAndChangesNothing()
+        {
+            string file = Endpoints("Speakers 0.5 False");
+            string before = File.ReadAllText(file);
+            Stopwatch run = Stopwatch.StartNew();
+            Assert.Equal(0, WaitForExit(Start(file, "")));
+            Assert.True(run.ElapsedMilliseconds < 3000, "volume.exe opened its window");
+            Assert.Equal(before, File.ReadAllText(file));
+        }
+    }
+}
