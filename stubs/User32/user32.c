@@ -4,6 +4,12 @@
 #include <string.h>
 #include <X11/Xlib.h>
 
+/* A window may close between two requests: its BadWindow is passed over, not fatal. */
+static int pass(Display *display, XErrorEvent *error)
+{
+    return 0;
+}
+
 /* The window below w whose WM_NAME is name, or 0. */
 static Window named(Display *display, Window w, const char *name)
 {
@@ -32,14 +38,17 @@ unsigned long FindWindow(const char *lpClassName, const char *lpWindowName)
     Display *display = XOpenDisplay(NULL);
     Window root, parent, *children = NULL, w, hWnd = 0;
     unsigned int count = 0;
+    XErrorHandler handler;
     if (!display)
         return 0;
+    handler = XSetErrorHandler(pass);
     w = named(display, DefaultRootWindow(display), lpWindowName);
     if (w && XQueryTree(display, w, &root, &parent, &children, &count) && count == 1)
         hWnd = children[0];
     if (children)
         XFree(children);
     XCloseDisplay(display);
+    XSetErrorHandler(handler);
     return hWnd;
 }
 
@@ -49,8 +58,10 @@ int PostMessage(unsigned long hWnd, int Msg, int wParam, int lParam)
     Display *display = XOpenDisplay(NULL);
     XEvent e;
     Status sent;
+    XErrorHandler handler;
     if (!display)
         return 0;
+    handler = XSetErrorHandler(pass);
     memset(&e, 0, sizeof e);
     e.xclient.type = ClientMessage;
     e.xclient.window = hWnd;
@@ -62,5 +73,6 @@ int PostMessage(unsigned long hWnd, int Msg, int wParam, int lParam)
     e.xclient.data.l[3] = lParam;
     sent = XSendEvent(display, hWnd, False, NoEventMask, &e);
     XCloseDisplay(display);
+    XSetErrorHandler(handler);
     return sent != 0;
 }
