@@ -162,8 +162,12 @@ namespace CoreAudioApi
 
         private static List<string> order = new List<string>();
 
+        private static FileSystemWatcher watcher;
+
         /// <summary>
         /// Reads the file, creating it when missing, and hands each endpoint its level and mute.
+        /// From the first read on, a change that another process writes into the file (the
+        /// system mixer's stand-in) is read too, and notifies the endpoints it changed.
         /// </summary>
         internal static List<MMDevice> Read()
         {
@@ -172,6 +176,13 @@ namespace CoreAudioApi
                 if (!File.Exists(FilePath))
                 {
                     File.WriteAllText(FilePath, "Speakers 0.5 False\nHeadphones 0.5 False\n");
+                }
+                if (watcher == null)
+                {
+                    string full = Path.GetFullPath(FilePath);
+                    watcher = new FileSystemWatcher(Path.GetDirectoryName(full), Path.GetFileName(full));
+                    watcher.Changed += (sender, e) => Read();
+                    watcher.EnableRaisingEvents = true;
                 }
                 order = new List<string>();
                 foreach (string line in File.ReadAllLines(FilePath))

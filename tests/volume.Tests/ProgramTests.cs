@@ -8,6 +8,8 @@ namespace volume.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Runtime.InteropServices;
+    using System.Threading;
 
     /// <summary>
     /// Starts volume.exe under Mono as a user would, with the endpoints in a file of the test's
@@ -15,6 +17,9 @@ namespace volume.Tests
     /// </summary>
     public class ProgramTests
     {
+        [DllImport("User32.dll")]
+        private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+
         private static Process Start(string file, string args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "volume.exe");
@@ -22,6 +27,21 @@ namespace volume.Tests
             start.UseShellExecute = false;
             start.EnvironmentVariables["COREAUDIO_ENDPOINTS"] = file;
             return Process.Start(start);
+        }
+
+        /// <summary>
+        /// Starts volume.exe and waits until its window is up.
+        /// </summary>
+        private static Process StartWindow(string file, string args)
+        {
+            Process run = Start(file, args);
+            Stopwatch wait = Stopwatch.StartNew();
+            while (FindWindow(null, "_hVolume_UI_for_Tag_") == IntPtr.Zero)
+            {
+                Assert.True(wait.ElapsedMilliseconds < 10000, "the window did not open");
+                Thread.Sleep(50);
+            }
+            return run;
         }
 
         private static int WaitForExit(Process run)
@@ -82,6 +102,31 @@ namespace volume.Tests
             Assert.Equal(0, WaitForExit(Start(file, "")));
             Assert.True(run.ElapsedMilliseconds < 3000, "volume.exe opened its window");
             Assert.Equal(before, File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void ARepeatedPressStepsTheOpenWindowAndCopiesTheLevel()
+        {
+            string file = Endpoints("Speakers 0.5 False");
+            Process first = StartWindow(file, "0 1");
+            Stopwatch second = Stopwatch.StartNew();
+            Assert.Equal(0, WaitForExit(Start(file, "0 1")));
+            Assert.True(second.ElapsedMilliseconds < 3000, "the second run opened a window of its own");
+            WaitForExit(first);
+            Assert.Equal(new[] { "Speakers 0.625 False", "Headphones 0.625 False" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void AChangeMadeElsewhereIsCopiedAndShownThreeSecondsMore()
+        {
+            string file = Endpoints("Speakers 0.5 False");
+            Process run = StartWindow(file, "0 0");
+            Thread.Sleep(1500);
+            File.WriteAllText(file, "Speakers 0.25 False\nHeadphones 0.5 False\n");
+            Stopwatch shown = Stopwatch.StartNew();
+            WaitForExit(run);
+            Assert.True(shown.ElapsedMilliseconds >= 3000, "the window closed before 3 s after the change");
+            Assert.Equal("Headphones 0.25 False", File.ReadAllLines(file)[1]);
         }
     }
 }
