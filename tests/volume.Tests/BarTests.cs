@@ -13,7 +13,7 @@ namespace volume.Tests
         [Fact]
         public void UpdateUIShowsTheBarOfTheLevelsBand()
         {
-            string file = Path.GetTempFileName();
+            string file = Path.Combine(Path.GetTempPath(), "volume.Tests.bar.txt");
             File.WriteAllText(file, "Speakers 0.5 False\nHeadphones 0.5 False\n");
             Environment.SetEnvironmentVariable("COREAUDIO_ENDPOINTS", file);
             ResourceManager resources = new ResourceManager("volume.Properties.Resources", typeof(VolumeForm).Assembly);

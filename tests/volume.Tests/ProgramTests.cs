@@ -55,7 +55,7 @@ namespace volume.Tests
 
         private static string Endpoints(string defaultEndpoint)
         {
-            string file = Path.GetTempFileName();
+            string file = Path.Combine(Path.GetTempPath(), "volume.Tests.endpoints.txt");
             File.WriteAllText(file, defaultEndpoint + "\nHeadphones 0.5 False\n");
             return file;
         }
