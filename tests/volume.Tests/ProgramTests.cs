@@ -61,16 +61,12 @@ namespace volume.Tests
         }
 
         /// <summary>
-        /// Runs volume.exe with each argument list in turn, each to its end, and returns the
-        /// default endpoint's line.
+        /// Runs volume.exe to its end and returns the default endpoint's line.
         /// </summary>
-        private static string Run(string defaultEndpoint, params string[] runs)
+        private static string Run(string defaultEndpoint, string args)
         {
             string file = Endpoints(defaultEndpoint);
-            foreach (string args in runs)
-            {
-                WaitForExit(Start(file, args));
-            }
+            WaitForExit(Start(file, args));
             return File.ReadAllLines(file)[0];
         }
 
