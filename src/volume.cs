@@ -95,6 +95,12 @@ namespace volume
         /// </summary>
         private void ReEntryUIAgain(int NewVolume)
         {
+            // The default endpoint is looked up again, so the step and the skip index follow a
+            // default that changed after the constructor ran.
+            MMDeviceEnumerator devEnum = new MMDeviceEnumerator();
+            device = devEnum.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia);
+            devcollet = devEnum.EnumerateAudioEndPoints(EDataFlow.eRender, EDeviceState.DEVICE_STATE_ACTIVE);
+
             float RealVolume = device.AudioEndpointVolume.MasterVolumeLevelScalar;
             bool IsMuted = device.AudioEndpointVolume.Mute;
             float RealVolumeAdj;
@@ -131,12 +137,6 @@ namespace volume
             }
             this.UpdateUI(RealVolumeAdj);
             device.AudioEndpointVolume.MasterVolumeLevelScalar = RealVolumeAdj;
-
-            // The default endpoint is looked up again, so the skip index follows a default that
-            // changed after the constructor ran.
-            MMDeviceEnumerator devEnum = new MMDeviceEnumerator();
-            device = devEnum.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia);
-            devcollet = devEnum.EnumerateAudioEndPoints(EDataFlow.eRender, EDeviceState.DEVICE_STATE_ACTIVE);
 
             for (int t = 0; t < devcollet.Count; t++)
             {

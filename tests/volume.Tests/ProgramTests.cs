@@ -110,6 +110,14 @@ namespace volume.Tests
             Assert.True(second.ElapsedMilliseconds < 3000, "the second run opened a window of its own");
             WaitForExit(first);
             Assert.Equal(new[] { "Speakers 0.625 False", "Headphones 0.625 False" }, File.ReadAllLines(file));
+
+            // The default switches to Headphones while the window is open: the press steps it.
+            first = StartWindow(Endpoints("Speakers 0.5 False"), "0 0");
+            File.WriteAllText(file, "Headphones 0.25 False\nSpeakers 0.5 False\n");
+            Thread.Sleep(1000);
+            Assert.Equal(0, WaitForExit(Start(file, "0 1")));
+            WaitForExit(first);
+            Assert.Equal(new[] { "Headphones 0.3125 False", "Speakers 0.3125 False" }, File.ReadAllLines(file));
         }
 
         [Fact]
