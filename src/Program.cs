@@ -37,8 +37,8 @@ namespace volume
 		    }
 
 
-            int IsAdj = int.Parse(args[0]);
-		    int NewVolume = int.Parse(args[1]);
+            int ToggleMute = int.Parse(args[0]);
+		    int Step = int.Parse(args[1]);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -48,7 +48,7 @@ namespace volume
 
             // A nonzero step below unmutes again, so the toggle only lasts with a step of 0. "1 0"
             // toggles mute, while "1 1" always ends unmuted and 1/16 higher, capped at 1.0.
-            if (IsAdj == 1)
+            if (ToggleMute == 1)
             {
                 if (IsMuted == true)
                 {
@@ -60,7 +60,7 @@ namespace volume
                 }
             }
             float RealVolumeAdj;
-            if (NewVolume > 0)
+            if (Step > 0)
             {
                 if (IsMuted == true)
                 {
@@ -68,7 +68,7 @@ namespace volume
                 }
                 RealVolumeAdj = RealVolume + 0.0625f;
             }
-            else if (NewVolume < 0)
+            else if (Step < 0)
             {
                 if (IsMuted == true)
                 {

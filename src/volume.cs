@@ -89,11 +89,11 @@ namespace volume
         }
 
         /// <summary>
-        /// Steps the default endpoint by 1/16 in the direction of the sign of NewVolume, or keeps
-        /// its level when NewVolume is 0. It then copies the result to every other active render
+        /// Steps the default endpoint by 1/16 in the direction of the sign of Step, or keeps
+        /// its level when Step is 0. It then copies the result to every other active render
         /// endpoint. Any nonzero step clears mute first.
         /// </summary>
-        private void ReEntryUIAgain(int NewVolume)
+        private void ReEntryUIAgain(int Step)
         {
             // The default endpoint is looked up again, so the step and the skip index follow a
             // default that changed after the constructor ran.
@@ -105,7 +105,7 @@ namespace volume
             bool IsMuted = device.AudioEndpointVolume.Mute;
             float RealVolumeAdj;
 
-            if (NewVolume > 0)
+            if (Step > 0)
             {
                 if (IsMuted == true)
                 {
@@ -113,7 +113,7 @@ namespace volume
                 }
                 RealVolumeAdj = RealVolume + 0.0625f;
             }
-            else if (NewVolume < 0)
+            else if (Step < 0)
             {
                 if (IsMuted == true)
                 {
