@@ -34,8 +34,8 @@ namespace volume
 
         public MMDevice device;
 	    public MMDevice device2;
-	    MMDeviceCollection devcollet;
-	    int getindex;
+	    MMDeviceCollection devCollection;
+	    int defaultIndex;
 
         private int showticking;
         private IContainer components;
@@ -52,12 +52,12 @@ namespace volume
 
             // Records where the default endpoint sits in the active list, so later loops can skip
             // it.
-            devcollet=devEnum.EnumerateAudioEndPoints(EDataFlow.eRender,EDeviceState.DEVICE_STATE_ACTIVE);
-            for (int t = 0; t < devcollet.Count; t++)
+            devCollection=devEnum.EnumerateAudioEndPoints(EDataFlow.eRender,EDeviceState.DEVICE_STATE_ACTIVE);
+            for (int t = 0; t < devCollection.Count; t++)
             {
-                device2 = devcollet[t];
+                device2 = devCollection[t];
                 if(device2.ID==device.ID){
-                    getindex =t;
+                    defaultIndex =t;
                     break;
                 }
             }
@@ -99,7 +99,7 @@ namespace volume
             // default that changed after the constructor ran.
             MMDeviceEnumerator devEnum = new MMDeviceEnumerator();
             device = devEnum.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia);
-            devcollet = devEnum.EnumerateAudioEndPoints(EDataFlow.eRender, EDeviceState.DEVICE_STATE_ACTIVE);
+            devCollection = devEnum.EnumerateAudioEndPoints(EDataFlow.eRender, EDeviceState.DEVICE_STATE_ACTIVE);
 
             float RealVolume = device.AudioEndpointVolume.MasterVolumeLevelScalar;
             bool IsMuted = device.AudioEndpointVolume.Mute;
@@ -138,19 +138,19 @@ namespace volume
             this.UpdateUI(RealVolumeAdj);
             device.AudioEndpointVolume.MasterVolumeLevelScalar = RealVolumeAdj;
 
-            for (int t = 0; t < devcollet.Count; t++)
+            for (int t = 0; t < devCollection.Count; t++)
             {
-                device2 = devcollet[t];
+                device2 = devCollection[t];
                 if (device2.ID == device.ID)
                 {
-                    getindex = t;
+                    defaultIndex = t;
                     break;
                 }
             }
             // Every active output except the default gets the same level.
-            for (int t = 0; t < devcollet.Count; t++)
+            for (int t = 0; t < devCollection.Count; t++)
             {
-                if (t != getindex) devcollet[t].AudioEndpointVolume.MasterVolumeLevelScalar = RealVolumeAdj;
+                if (t != defaultIndex) devCollection[t].AudioEndpointVolume.MasterVolumeLevelScalar = RealVolumeAdj;
             }
             return ;
         }
